@@ -48,7 +48,7 @@ namespace SpiderRates
                 // LoadXml needs the captured response to have a single root; otherwise the
                 // exception goes to the catch below.
                 doc.LoadXml(soap);
-                doc.Save(Ifc.IfcSettings.ifcPath + "RatePlanAsRS.xml");
+                doc.Save(HotSpiderSettings.ifcPath + "RatePlanAsRS.xml");
 
                 //write RatePlan.xml Response as a file (for process tracking + direct read back in soap variable)
                 if (HotelInterfaceTools.RSSuccess(soap).Equals("Success"))
