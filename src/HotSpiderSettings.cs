@@ -63,6 +63,10 @@ namespace SpiderRates
         /// </summary>
         public static string password = "<message-password>";
         public static string bookingChannel = "4";
+        /// <summary>
+        /// The address of the OTA rate-plan service that Start posts the request to.
+        /// </summary>
+        public static string ratePlanUrl = @"https://extranet.hotel-spider.ch/ota/OTA_HotelRatePlanRQ/2014A";
 
         /// <summary>
         /// This method sets the whole necessary configuration
@@ -168,6 +172,10 @@ namespace SpiderRates
                     case "bookingChannel":
                         if (!substring[1].Equals(""))
                             bookingChannel = substring[1];
+                        break;
+                    case "ratePlanUrl":
+                        if (!substring[1].Equals(""))
+                            ratePlanUrl = substring[1];
                         break;
                 }
             }

@@ -42,7 +42,7 @@ namespace SpiderRates
                 // RateCodeOK.dat.
                 string path = HotelInterfaceTools.getPath(HotSpiderSettings.localPath, "LOG");
                 //message from hotel-spider
-                string soap = HotelInterfaceTools.SendRQandGetRS(SpiderRQ.RatePlans(), @"https://extranet.hotel-spider.ch/ota/OTA_HotelRatePlanRQ/2014A");
+                string soap = HotelInterfaceTools.SendRQandGetRS(SpiderRQ.RatePlans(), HotSpiderSettings.ratePlanUrl);
                 //save RatePlan response from spider in file (for process tracking)
                 XmlDocument doc = new XmlDocument();
                 // LoadXml needs the captured response to have a single root; otherwise the
