@@ -74,7 +74,7 @@ namespace SpiderRates
                         HotelInterfaceTools.CreateDBFTableOleDb(path);
 
                         //insert values into rates_S
-                        HotelInterfaceTools.DataSetIntoDBF(path, "RATES_S", ds);
+                        HotelInterfaceTools.DataSetIntoDBF(path, "rates_S", ds);
 
                         HotelInterfaceTools.DataTableToCsv(ds.Tables[0], path + "rates_S.csv");
                         //remove "
