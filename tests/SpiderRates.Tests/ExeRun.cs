@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using SpiderRates;
 
 namespace SpiderRates.Tests
@@ -18,6 +20,29 @@ namespace SpiderRates.Tests
             return folder;
         }
 
+        /// <summary>
+        /// Lays out a hotel folder in folder: hotel/CONFIG.FPW (unless left out) whose Default line
+        /// gives the LOG folder hotel\ifc\internet\spider\, and itfc/ for itfcPath; then writes
+        /// IfcSettings.ini with those paths, the service's address and the given lines.
+        /// </summary>
+        public static void WriteSettings(string folder, string url, bool configFpw, params string[] lines)
+        {
+            Directory.CreateDirectory(LogFolder(folder));
+            Directory.CreateDirectory(Path.Combine(folder, "itfc"));
+            if (configFpw)
+                File.WriteAllText(Path.Combine(folder, "hotel", "CONFIG.FPW"), "Default=" + Path.Combine(folder, "hotel") + "\r\n");
+            File.WriteAllLines(Path.Combine(folder, "IfcSettings.ini"), new[] {
+                "localPath=" + Path.Combine(folder, "hotel") + "/",
+                "itfcPath=" + Path.Combine(folder, "itfc") + "/",
+                "ratePlanUrl=" + url });
+            File.AppendAllLines(Path.Combine(folder, "IfcSettings.ini"), lines);
+        }
+
+        public static string LogFolder(string folder)
+        {
+            return Path.Combine(folder, "hotel", "ifc", "internet", "spider");
+        }
+
         public static int Start(string folder)
         {
             File.Copy(typeof(HotelInterfaceTools).Assembly.Location, Path.Combine(folder, "SpiderRates.exe"));
@@ -31,6 +56,41 @@ namespace SpiderRates.Tests
                 }
                 return process.ExitCode;
             }
+        }
+
+        public static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+    }
+
+    /// <summary>
+    /// The rate-plan service stand-in (stubs/RatePlanServer) with the shipped hotels.xml, on a free
+    /// port of 127.0.0.1.
+    /// </summary>
+    sealed class RatePlanService : IDisposable
+    {
+        readonly Process process;
+
+        public RatePlanService()
+        {
+            Url = "http://127.0.0.1:" + ExeRun.FreePort() + "/";
+            string folder = AppDomain.CurrentDomain.BaseDirectory;
+            ProcessStartInfo info = new ProcessStartInfo("mono", "RatePlanServer.exe " + Url + " hotels.xml") { WorkingDirectory = folder, UseShellExecute = false, RedirectStandardOutput = true };
+            process = Process.Start(info);
+            process.StandardOutput.ReadLine();
+        }
+
+        public string Url { get; }
+
+        public void Dispose()
+        {
+            process.Kill();
+            process.Dispose();
         }
     }
 }
