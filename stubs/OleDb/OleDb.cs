@@ -83,7 +83,8 @@ namespace System.Data.OleDb
 
         public int ExecuteNonQuery()
         {
-            Match match = CreateTable.Match(CommandText ?? "");
+            string text = CommandText ?? "";
+            Match match = CreateTable.Match(text);
             if (match.Success)
             {
                 Match[] columns = match.Groups[2].Value.Split(',').Select(c => CharColumn.Match(c)).ToArray();
@@ -92,7 +93,7 @@ namespace System.Data.OleDb
                 DbfTable.Create(TablePath(match), columns.Select(c => new DbfField(c.Groups[1].Value, int.Parse(c.Groups[2].Value))).ToList());
                 return 0;
             }
-            match = Insert.Match(CommandText ?? "");
+            match = Insert.Match(text);
             if (match.Success)
             {
                 string[] names = match.Groups[2].Value.Split(',').Select(n => n.Trim().Trim('[', ']')).ToArray();

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using SpiderRates;
@@ -34,8 +35,7 @@ namespace SpiderRates.Tests
             File.WriteAllLines(Path.Combine(folder, "IfcSettings.ini"), new[] {
                 "localPath=" + Path.Combine(folder, "hotel") + "/",
                 "itfcPath=" + Path.Combine(folder, "itfc") + "/",
-                "ratePlanUrl=" + url });
-            File.AppendAllLines(Path.Combine(folder, "IfcSettings.ini"), lines);
+                "ratePlanUrl=" + url }.Concat(lines));
         }
 
         public static string LogFolder(string folder)
