@@ -244,10 +244,12 @@ namespace SpiderRates
             StringBuilder sb = new StringBuilder();
             try
             {
-                while (reader.Read())
+                reader.Read();
+                while (!reader.EOF)
                 {
                     // ReadOuterXml returns an element with all its content and moves past it, so
-                    // its children are not visited one by one.
+                    // its children are not visited one by one; on any other node it returns ""
+                    // and moves to the next node.
                     sb.AppendLine(reader.ReadOuterXml());
                 }
             }
@@ -313,8 +315,8 @@ namespace SpiderRates
                                 if (reader.Name == "SellableProduct")
                                 {
                                     // The Table is opened at the start tag but filled and closed
-                                    // at the end tag, once the code and text from the preceding
-                                    // RatePlan are known.
+                                    // at the end tag, or at once for an empty element, once the
+                                    // code and text from the preceding RatePlan are known.
                                     writer.WriteStartElement("Table");
                                 }
                                 switch (reader.Name)
@@ -363,7 +365,7 @@ namespace SpiderRates
                                 }
                             }
 
-                            if (reader.NodeType == XmlNodeType.EndElement && reader.Name.Equals("SellableProduct"))
+                            if ((reader.NodeType == XmlNodeType.EndElement || reader.NodeType == XmlNodeType.Element && reader.IsEmptyElement) && reader.Name.Equals("SellableProduct"))
                             {
                                 writer.WriteStartElement("ra_ratcode");
                                 // WriteString escapes &, < and >, and DataSet.ReadXml restores

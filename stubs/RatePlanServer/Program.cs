@@ -25,7 +25,7 @@ namespace RatePlanServer
                 HttpListenerContext context = listener.GetContext();
                 XElement request = XElement.Load(context.Request.InputStream);
                 context.Response.ContentType = "application/soap+xml; charset=utf-8";
-                using (XmlWriter writer = XmlWriter.Create(context.Response.OutputStream, new XmlWriterSettings { Indent = true }))
+                using (XmlWriter writer = XmlWriter.Create(context.Response.OutputStream))
                     Answer(request, hotels, writer);
                 context.Response.Close();
             }
@@ -65,8 +65,7 @@ namespace RatePlanServer
                     {
                         writer.WriteStartElement("SellableProduct", Ota.NamespaceName);
                         writer.WriteAttributeString("InvCode", (string)product.Attribute("InvCode"));
-                        // SpiderRates writes a row at this end tag; <SellableProduct/> has none.
-                        writer.WriteFullEndElement();
+                        writer.WriteEndElement();
                     }
                     writer.WriteEndElement();
                     writer.WriteEndElement();
