@@ -93,12 +93,12 @@ namespace SpiderRates
                 }
                 else
                     File.Delete(path + "RateCodeOK.dat");
+                MessageBox.Show("Ratecodes wurden geladen.", "Hotel-Spider");
             }
             catch (Exception e)
             {
                 MessageBox.Show(e.Message);
             }
-            MessageBox.Show("Ratecodes wurden geladen.", "Hotel-Spider");
             HotelInterfaceTools.CloseApplication();
         }
     }
