@@ -80,7 +80,7 @@ namespace SpiderRates
             string line;
 
             // Main checks that this file exists before calling.
-            StreamReader file = new StreamReader(Application.StartupPath + @"\IfcSettings.ini");
+            using (StreamReader file = new StreamReader(Application.StartupPath + @"\IfcSettings.ini"))
             while ((line = file.ReadLine()) != null)
             {
                 // Only the text between the first and second '=' is kept, so values must not
@@ -179,7 +179,6 @@ namespace SpiderRates
                         break;
                 }
             }
-            file.Close();
         }
     }
 }
