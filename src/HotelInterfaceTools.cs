@@ -283,18 +283,18 @@ namespace SpiderRates
             // Turns the wrapped response into OnlineData/Table XML. The flags track the region:
             // text is collected only after a RatePlan start and before its SellableProducts.
             StringBuilder sb = new StringBuilder();
-            bool isPrice = false;//SellableProduct
-            bool isProduct = false; //Sellable
+            bool inRatePlan = false;
+            bool inSellableProducts = false;
             // Variables needed for given xml parse
-            string rateDescCode = "";
-            // rateDescCode and cd are never reset, so every Table carries the last RatePlanCode
-            // and text seen before its end tag. The products of one plan therefore produce
-            // identical Tables, which DeleteDoubleElements removes. The currency must fit the
+            string ratePlanCode = "";
+            // ratePlanCode and ratePlanText are never reset, so every Table carries the last
+            // RatePlanCode and text seen before its end tag. The products of one plan therefore
+            // produce identical Tables, which DeleteDoubleElements removes. The currency must fit the
             // CHAR(4) Ra_curency column.
             String currencyCode = "EUR"; //missing, in RatePlanRS.xml the sub node CurrencyCodes is empty.
             String rtp_ratier = ""; //missing, maybe in the future, if we get an reservation from spider
             String rtp_ratierd = ""; //missing, maybe in the future, if we get an reservation from spider
-            string cd = "";
+            string ratePlanText = "";
 
             using (XmlReader reader = XmlReader.Create(new StringReader(xmlString)))
             {
@@ -322,12 +322,12 @@ namespace SpiderRates
                                 switch (reader.Name)
                                 {
                                     case "RatePlan":
-                                        isPrice = true;
-                                        isProduct = false;
+                                        inRatePlan = true;
+                                        inSellableProducts = false;
                                         break;
                                     case "SellableProducts":
-                                        isProduct = true;
-                                        isPrice = false;
+                                        inSellableProducts = true;
+                                        inRatePlan = false;
                                         break;
                                 }
                                 //get all attributes (needed in case we read RatePlan-File where attributes are written like that)
@@ -340,7 +340,7 @@ namespace SpiderRates
                                         switch (reader.Name)
                                         {
                                             case "RatePlanCode":
-                                                rateDescCode = reader.Value;
+                                                ratePlanCode = reader.Value;
                                                 break;
                                             case "InvCode":
                                                 break;
@@ -355,13 +355,13 @@ namespace SpiderRates
                                     reader.MoveToElement();
                                 }
                             }
-                            // Each text node overwrites cd, so the last text inside the RatePlan
-                            // before SellableProducts wins.
+                            // Each text node overwrites ratePlanText, so the last text inside the
+                            // RatePlan before SellableProducts wins.
                             if (reader.NodeType == XmlNodeType.Text)
                             {
-                                if (isPrice)
+                                if (inRatePlan)
                                 {
-                                    cd = reader.Value;
+                                    ratePlanText = reader.Value;
                                 }
                             }
 
@@ -370,10 +370,10 @@ namespace SpiderRates
                                 writer.WriteStartElement("ra_ratcode");
                                 // WriteString escapes &, < and >, and DataSet.ReadXml restores
                                 // them.
-                                writer.WriteString(rateDescCode);
+                                writer.WriteString(ratePlanCode);
                                 writer.WriteEndElement();
                                 writer.WriteStartElement("ra_priced");
-                                writer.WriteString(cd);
+                                writer.WriteString(ratePlanText);
                                 writer.WriteEndElement();
 
                                 writer.WriteStartElement("ra_curency");
