@@ -27,8 +27,7 @@ namespace SpiderRates
         {
             // The "s" format gives yyyy-MM-ddTHH:mm:ss in local time, with no zone offset and no
             // fractions.
-            DateTime dt = DateTime.Now;
-            return String.Format("{0:s}", dt);
+            return String.Format("{0:s}", DateTime.Now);
         }
 
         /// <summary>
@@ -259,8 +258,7 @@ namespace SpiderRates
                 CloseApplication();
             }
 
-            string result = sb.ToString();
-            return result;
+            return sb.ToString();
         }
 
         /// <summary>
@@ -458,8 +456,7 @@ namespace SpiderRates
             // folder, and fileName is the table name.
             if (File.Exists(path + fileName + ".dbf"))
             {
-                string connectionString = "";
-                connectionString = "Provider=" + HotSpiderSettings.vfpProvider + ";Data Source=" + path + HotSpiderSettings.extended;
+                string connectionString = "Provider=" + HotSpiderSettings.vfpProvider + ";Data Source=" + path + HotSpiderSettings.extended;
 
                 using (OleDbConnection connection = new OleDbConnection(connectionString))
                 using (OleDbCommand command = connection.CreateCommand())
@@ -522,9 +519,7 @@ namespace SpiderRates
         {
             // This is the Jet variant for dBase IV. Data Source names the folder whose .dbf files
             // act as tables.
-            string connectionString = @"Provider=" + HotSpiderSettings.provider + ";Data Source=" + path + ";Extended Properties=" + HotSpiderSettings.extProperties;
-
-            return connectionString;
+            return @"Provider=" + HotSpiderSettings.provider + ";Data Source=" + path + ";Extended Properties=" + HotSpiderSettings.extProperties;
         }
 
         /// <summary>
@@ -535,8 +530,7 @@ namespace SpiderRates
         public static string ReplaceEscape(string str)
         {
             // For example, it's becomes it''s.
-            str = str.Replace("'", "''");
-            return str;
+            return str.Replace("'", "''");
         }
 
         /// <summary>
@@ -548,8 +542,7 @@ namespace SpiderRates
         {
             // For example, "A","B" becomes A,B. Values must contain no commas afterwards, or a
             // field splits in two.
-            str = str.Replace("\"", "");
-            return str;
+            return str.Replace("\"", "");
         }
 
         /// <summary>
@@ -592,8 +585,7 @@ namespace SpiderRates
         {
             // Creates the rates_S table in the folder path; Start deletes any old rates_S.dbf
             // first. The column order must match the INSERT list in DataSetIntoDBF.
-            String connectionString = "";
-            connectionString = "Provider=" + HotSpiderSettings.vfpProvider + "; Data Source=" + path + HotSpiderSettings.extended;
+            String connectionString = "Provider=" + HotSpiderSettings.vfpProvider + "; Data Source=" + path + HotSpiderSettings.extended;
 
             using (OleDbConnection connection = new OleDbConnection(connectionString))
             using (OleDbCommand command = connection.CreateCommand())
