@@ -287,8 +287,8 @@ namespace SpiderRates
             string ratePlanCode = "";
             // ratePlanCode and ratePlanText are never reset, so every Table carries the last
             // RatePlanCode and text seen before its end tag. The products of one plan therefore
-            // produce identical Tables, which DeleteDoubleElements removes. The currency must fit the
-            // CHAR(4) Ra_curency column.
+            // produce identical Tables, which DeleteDoubleElements removes. The currency must fit
+            // the CHAR(4) Ra_curency column.
             String currencyCode = "EUR"; //missing, in RatePlanRS.xml the sub node CurrencyCodes is empty.
             String rtp_ratier = ""; //missing, maybe in the future, if we get an reservation from spider
             String rtp_ratierd = ""; //missing, maybe in the future, if we get an reservation from spider
